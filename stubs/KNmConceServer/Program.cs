@@ -3,10 +3,13 @@
 // net.tcp and computes each answer from its input, so that the library's code can run.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Xml;
 using KNmConceBD.ServiceReference;
 
@@ -224,6 +227,40 @@ namespace KNmConceServer
         }
     }
 
+    /// <summary>
+    /// Mono answers a FaultException with a generic fault that the client never gets, so the fault
+    /// is built here from the exception's reason and tied to the request.
+    /// </summary>
+    public class FaultReplyBehavior : IErrorHandler, IServiceBehavior
+    {
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(new FaultCode("Sender"), error.Message), null);
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
+        }
+
+        public void AddBindingParameters(ServiceDescription description, ServiceHostBase host, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters)
+        {
+        }
+
+        public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase host)
+        {
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+            {
+                dispatcher.ErrorHandlers.Add(this);
+            }
+        }
+
+        public void Validate(ServiceDescription description, ServiceHostBase host)
+        {
+        }
+    }
+
     public static class Program
     {
         public static void Main(string[] args)
@@ -236,6 +273,7 @@ namespace KNmConceServer
                 operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
                 operation.Behaviors.Add(new KnownArraysBehavior(operation));
             }
+            host.Description.Behaviors.Add(new FaultReplyBehavior());
             host.Open();
             Console.WriteLine("Listening on " + address);
             Console.In.ReadToEnd();
