@@ -39,7 +39,7 @@ namespace KNmConceBD
         /// Rebuilds the channel from the stored endpoint values and replays the last login input.
         /// The service contract requires a session, so a new channel starts with no login state.
         /// Set_Appserver and ProgramLogin must both have run before this is called. A login result
-        /// of 1 is raised as a COM error carrying the service's error text.
+        /// of 1 is raised as a COM error carrying the login's error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -297,8 +297,7 @@ namespace KNmConceBD
         /// <summary>
         /// g_data_in is stored before the cast, so InicializaServer replays exactly what the caller
         /// last passed here. A communication error or timeout during login does not throw: it
-        /// returns 0 with the exception text in p_txtError. Because of this, InicializaServer
-        /// raises nothing for it.
+        /// returns 1 with the exception text in p_txtError, which InicializaServer then raises.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -319,13 +318,13 @@ namespace KNmConceBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
