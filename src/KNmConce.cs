@@ -54,13 +54,24 @@ namespace KNmConceBD
 
         /// <summary>
         /// Both values are kept so InicializaServer can build a new channel later. Calling this
-        /// again replaces the channel without closing the previous one.
+        /// again closes the previous channel before replacing it, or aborts it when it is faulted
+        /// or its connection is lost.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            
+            if (com != null)
+            {
+                try
+                {
+                    ((IClientChannel)com).Close();
+                }
+                catch (Exception)
+                {
+                    ((IClientChannel)com).Abort();
+                }
+            }
             com = new ServiceWrapper<IKNmConceWCF>(valueA, valueB).Channel;
            
         }
