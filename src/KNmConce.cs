@@ -26,8 +26,8 @@ namespace KNmConceBD
         private object g_data_in;
         private object g_data_out;
         private String g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 
         public KNmConce()
@@ -44,7 +44,7 @@ namespace KNmConceBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -57,10 +57,10 @@ namespace KNmConceBD
         /// again closes the previous channel before replacing it, or aborts it when it is faulted
         /// or its connection is lost.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 try
@@ -72,7 +72,7 @@ namespace KNmConceBD
                     ((IClientChannel)com).Abort();
                 }
             }
-            com = new ServiceWrapper<IKNmConceWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmConceWCF>(host, port).Channel;
            
         }
 
