@@ -22,7 +22,7 @@ namespace KNmConceBD
         /// on a lost connection where no retry is made.
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-        private IKNmConceWCF com;
+        private IKNmConceWCF proxy;
         private object g_data_in;
         private object g_data_out;
         private String g_Txterror;
@@ -61,18 +61,18 @@ namespace KNmConceBD
         {
             g_host = host;
             g_port = port;
-            if (com != null)
+            if (proxy != null)
             {
                 try
                 {
-                    ((IClientChannel)com).Close();
+                    ((IClientChannel)proxy).Close();
                 }
                 catch (Exception)
                 {
-                    ((IClientChannel)com).Abort();
+                    ((IClientChannel)proxy).Abort();
                 }
             }
-            com = new ServiceWrapper<IKNmConceWCF>(host, port).Channel;
+            proxy = new ServiceWrapper<IKNmConceWCF>(host, port).Channel;
            
         }
 
@@ -87,7 +87,7 @@ namespace KNmConceBD
             object rs;
             try
             {
-                rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                rs = proxy.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM clients expect a variant, so a null result is returned as DBNull.Value.
                 if (rs == null) { return DBNull.Value; } else { return rs; }
             }
@@ -98,13 +98,13 @@ namespace KNmConceBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                rs = proxy.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rs == null) { return DBNull.Value; } else { return rs; }
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                rs = proxy.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (rs == null) { return DBNull.Value; } else { return rs; }
             }
             catch (Exception ex)
@@ -139,7 +139,7 @@ namespace KNmConceBD
             {
                 // After the call, Params is set to "", so the caller never gets the array back
                 // through the ref argument.
-                rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData); Params = "";
+                rs = proxy.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData); Params = "";
                 return rs;
 
             }
@@ -150,13 +150,13 @@ namespace KNmConceBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData); Params = "";
+                rs = proxy.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData); Params = "";
                 return rs;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData); Params = "";
+                rs = proxy.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData); Params = "";
                 return rs;
             }
             catch (Exception ex)
@@ -182,7 +182,7 @@ namespace KNmConceBD
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, objData);
+                return proxy.AS_DataRequest(ProviderName, objData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -191,7 +191,7 @@ namespace KNmConceBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, objData);
+                return proxy.AS_DataRequest(ProviderName, objData);
             }
             catch (System.TimeoutException ex)
             {
@@ -207,7 +207,7 @@ namespace KNmConceBD
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return proxy.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -216,7 +216,7 @@ namespace KNmConceBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return proxy.AS_GetProviderNames();
             }
             catch (System.TimeoutException ex)
             {
@@ -232,7 +232,7 @@ namespace KNmConceBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return proxy.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -241,7 +241,7 @@ namespace KNmConceBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return proxy.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -257,7 +257,7 @@ namespace KNmConceBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return proxy.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -266,7 +266,7 @@ namespace KNmConceBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return proxy.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -282,7 +282,7 @@ namespace KNmConceBD
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                proxy.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -317,7 +317,7 @@ namespace KNmConceBD
                 g_data_in = p_data_in;
                 Object[] objpData_IN = (Object[])p_data_in;
                 Object[] objData_OUT;
-                int lon = com.ProgramLogin(objpData_IN, out objData_OUT, out p_txtError);
+                int lon = proxy.ProgramLogin(objpData_IN, out objData_OUT, out p_txtError);
                 p_data_out = objData_OUT;
                 return lon;
             }
@@ -360,7 +360,7 @@ namespace KNmConceBD
             try
             {
                 Object[] OUT = {};
-                int lon = com.Generic(IN, out OUT);
+                int lon = proxy.Generic(IN, out OUT);
                 pDataOUT = OUT;
                 return lon;
             }
@@ -386,7 +386,7 @@ namespace KNmConceBD
         {
             try
             {
-                return com.BuscarFechaServidor();
+                return proxy.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -410,7 +410,7 @@ namespace KNmConceBD
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                proxy.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -436,7 +436,7 @@ namespace KNmConceBD
             {
                 Object[] IN = (Object[])pArrPrograma;
                 Object[] OUT;
-                com.BuscarPathProgramaArreglo(IN, pStParams, pStTipUsua, pStCodUsua, out OUT);
+                proxy.BuscarPathProgramaArreglo(IN, pStParams, pStTipUsua, pStCodUsua, out OUT);
                 pDataOUT = OUT;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -462,7 +462,7 @@ namespace KNmConceBD
             try
             {
                 Object[] IN = (Object[])pDataIN;
-                int longi = com.GenerarRMT(IN);
+                int longi = proxy.GenerarRMT(IN);
                 return longi;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -488,7 +488,7 @@ namespace KNmConceBD
             try
             {
                 Object[] IN = (Object[])pDataIN;
-                   com.AsignaEmpresa(IN);
+                   proxy.AsignaEmpresa(IN);
              }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -514,7 +514,7 @@ namespace KNmConceBD
             {
                 Object[] IN = (Object[])pDataIN;
                 Object[] OUT;
-                int longi = com.EjecutarSQL(IN, out OUT, out pStError);
+                int longi = proxy.EjecutarSQL(IN, out OUT, out pStError);
                 pDataOUT = OUT;
                 return longi;
             }
@@ -527,7 +527,7 @@ namespace KNmConceBD
                 InicializaServer();
                 Object[] IN = (Object[])pDataIN;
                 Object[] OUT;
-                int longi = com.EjecutarSQL(IN, out OUT, out pStError);
+                int longi = proxy.EjecutarSQL(IN, out OUT, out pStError);
                 pDataOUT = OUT;
                 return longi;
             }
@@ -536,7 +536,7 @@ namespace KNmConceBD
                 InicializaServer();
                 Object[] IN = (Object[])pDataIN;
                 Object[] OUT;
-                int longi = com.EjecutarSQL(IN, out OUT, out pStError);
+                int longi = proxy.EjecutarSQL(IN, out OUT, out pStError);
                 pDataOUT = OUT;
                 return longi;
             }
@@ -553,9 +553,9 @@ namespace KNmConceBD
             // Calling Close on a faulted channel throws, so a faulted channel is aborted instead.
             // The proxy from ServiceWrapper is cast to IClientChannel, which WCF channel proxies
             // implement.
-            if (com != null)
+            if (proxy != null)
             {
-                IClientChannel channel = (IClientChannel)com;
+                IClientChannel channel = (IClientChannel)proxy;
                 if (channel.State == CommunicationState.Faulted)
                     channel.Abort();
                 else
