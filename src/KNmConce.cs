@@ -317,9 +317,9 @@ namespace KNmConceBD
                 g_data_in = p_data_in;
                 Object[] objpData_IN = (Object[])p_data_in;
                 Object[] objData_OUT;
-                int lon = proxy.ProgramLogin(objpData_IN, out objData_OUT, out p_txtError);
+                int result = proxy.ProgramLogin(objpData_IN, out objData_OUT, out p_txtError);
                 p_data_out = objData_OUT;
-                return lon;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -359,10 +359,10 @@ namespace KNmConceBD
             }
             try
             {
-                Object[] OUT = {};
-                int lon = proxy.Generic(IN, out OUT);
+                Object[] OUT;
+                int result = proxy.Generic(IN, out OUT);
                 pDataOUT = OUT;
-                return lon;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -462,8 +462,7 @@ namespace KNmConceBD
             try
             {
                 Object[] IN = (Object[])pDataIN;
-                int longi = proxy.GenerarRMT(IN);
-                return longi;
+                return proxy.GenerarRMT(IN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -514,9 +513,9 @@ namespace KNmConceBD
             {
                 Object[] IN = (Object[])pDataIN;
                 Object[] OUT;
-                int longi = proxy.EjecutarSQL(IN, out OUT, out pStError);
+                int result = proxy.EjecutarSQL(IN, out OUT, out pStError);
                 pDataOUT = OUT;
-                return longi;
+                return result;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -527,18 +526,18 @@ namespace KNmConceBD
                 InicializaServer();
                 Object[] IN = (Object[])pDataIN;
                 Object[] OUT;
-                int longi = proxy.EjecutarSQL(IN, out OUT, out pStError);
+                int result = proxy.EjecutarSQL(IN, out OUT, out pStError);
                 pDataOUT = OUT;
-                return longi;
+                return result;
             }
             catch (System.TimeoutException ex)
             {
                 InicializaServer();
                 Object[] IN = (Object[])pDataIN;
                 Object[] OUT;
-                int longi = proxy.EjecutarSQL(IN, out OUT, out pStError);
+                int result = proxy.EjecutarSQL(IN, out OUT, out pStError);
                 pDataOUT = OUT;
-                return longi;
+                return result;
             }
             catch (Exception ex)
             {
