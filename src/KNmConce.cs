@@ -47,7 +47,7 @@ namespace KNmConceBD
             Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
-                throw new System.Runtime.InteropServices.COMException(g_Txterror);
+                throw new COMException(g_Txterror);
             }
         }
 
@@ -127,7 +127,7 @@ namespace KNmConceBD
                 Params = "";
             }
             Object[] objParams;
-            if (Params is Object[] && !(Params is DBNull))
+            if (Params is Object[])
                 objParams = (Object[])Params;
             else
             {
@@ -487,8 +487,8 @@ namespace KNmConceBD
             try
             {
                 Object[] IN = (Object[])pDataIN;
-                   proxy.AsignaEmpresa(IN);
-             }
+                proxy.AsignaEmpresa(IN);
+            }
             catch (System.ServiceModel.FaultException ex)
             {
                 throw new COMException(ex.Message);
